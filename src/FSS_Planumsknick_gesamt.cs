@@ -37,8 +37,6 @@ namespace Subassembly
                 if (dllWriteTime < tplWriteTime)
                     needCompile = true;
             }
-            else
-                return;
             if (needCompile)
             {
                 string sourceCodes = System.IO.File.ReadAllText(templateFile);
@@ -72,8 +70,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                throw new ApplicationException("Failed to load the proxy from " + dllFile + "!", e);
             }
         }
         private static void CompileCodes(string sourceCodes, string [] assembliesReferenced, string outputDLLPath)
@@ -87,7 +86,8 @@ namespace Subassembly
                 // An exception here leaves the static constructor, so the class becomes unusable
                 // for the rest of the application domain.
                 if (results.Errors.HasErrors)
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine
+                        + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(results.Errors)));
             }
         }
         /// <summary>

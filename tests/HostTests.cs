@@ -68,6 +68,9 @@ namespace Tests
             File.SetLastWriteTime(Template, time.AddSeconds(1));
             Run(out output);
             Assert.Contains("Draw changed" + Values, output);
+            File.Delete(Template);
+            Assert.Equal(0, Run(out output));
+            Assert.Contains("Draw changed" + Values, output);
         }
         [Fact]
         public void ATemplateThatFailsToCompileFailsTheRun()
