@@ -45,10 +45,7 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%SubassemblyClassName_Proxy%", "FSS_Planumsknick_gesamt");
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "d0ce8a0b00d643a29de55d8247eca28f");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "10.4.524.0");
-                string ass1 = "System.Windows.Forms.dll";
-                string ass2 = "Microsoft.CSharp.dll";
-                string ass3 = "System.dll";
-                string [] assembliesReferenced = new string [] { ass1, ass2, ass3};
+                string [] assembliesReferenced = new string [] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll"};
                 // Remove the outdated library first so the compiler can write to the same path.
                 if(System.IO.File.Exists(dllFile))
                     System.IO.File.Delete(dllFile);
